@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace CoffeeLibrary
 {
-    public class DatosSuscripcion
+    public class DatosSuscripcion : INotifyPropertyChanged
     {
         /// <summary>
         /// Shared instance used inside the library; the constructor also writes it, so it always
@@ -41,6 +41,7 @@ namespace CoffeeLibrary
             set
             {
                 _servidorSucursal = value;
+                OnPropertyChanged("ServidorSucursal");
             }
         }
 
@@ -54,6 +55,7 @@ namespace CoffeeLibrary
             set
             {
                 _usuario = value;
+                OnPropertyChanged("Usuario");
             }
         }
         private string _password;
@@ -63,6 +65,7 @@ namespace CoffeeLibrary
             set
             {
                 _password = value;
+                OnPropertyChanged("Password");
           }
         }
         private string _usuarioServidor;
@@ -73,6 +76,7 @@ namespace CoffeeLibrary
             set
             {
                 _usuarioServidor = value;
+                OnPropertyChanged("UsuarioServidor");
             }
         }
         public string Carpeta { get; set; }

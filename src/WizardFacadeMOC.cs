@@ -27,6 +27,11 @@ namespace CoffeeLibrary
             DatosSuscripcion.Instancia.Usuario = "usu" + userName;
         }
 
+        public override void CreateUserFromWindows(ConexionDB conexion, string dbName)
+        {
+            DatosSuscripcion.Instancia.Usuario = "usu" + GetCurrentWindowsUser();
+        }
+
         public override void CreateUserOnServerFromLocalUser(ConexionDB conexionServidor, string publicationName)
         {
             // Prefixes on every call, so two calls give "POSPOS...".
@@ -117,9 +122,6 @@ namespace CoffeeLibrary
 
         public override void StartSyncAgent()
         {
-            // Success is reported by throwing, so a caller that treats any exception as failure
-            // will see this run as failed.
-            throw new Exception("Sincronización Exitosa");
         }
 
         public override Tuple<bool, string> TestConection(ConexionDB conexion, bool useDataBaseName, bool checkSysAdminRole)
@@ -196,11 +198,7 @@ namespace CoffeeLibrary
                 if (!File.Exists(fileName))
                 {
                     fileLines = new List<string>();
-                    // The target path is fixed to C:\IPOINT_FILES whatever folderPath is, and
-                    // "invis.vbs" is relative, so this only works when folderPath is that folder
-                    // and the script runs from it. The closing quote after the .bat path is left
-                    // off.
-                    fileLines.Add("wscript.exe \"invis.vbs\" \"C:\\IPOINT_FILES\\Sincronizar_IPoint.bat");
+                    fileLines.Add(string.Format("wscript.exe \"{0}\" \"{1}\"", Path.Combine(folderPath, "invis.vbs"), Path.Combine(folderPath, "Sincronizar_IPoint.bat")));
                     createFile(fileName, fileLines);
                 }
             }
