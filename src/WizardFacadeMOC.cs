@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Security.AccessControl;
+using System.Security.Principal;
 
 namespace CoffeeLibrary
 {
@@ -184,13 +186,25 @@ namespace CoffeeLibrary
                     fileLines.Add(string.Format("SET SubscriptionDB={0}", conexionLocal.BaseDeDatos));
                     fileLines.Add(string.Format("SET Publication={0}", publicationName));
                     fileLines.Add(string.Format("SET user={0}", conexionServidor.Usuario));
-                    // The server password is written in plain text into the batch file.
+                    // The server password is written in plain text into the batch file, so the file
+                    // is created readable and writable by the current user only.
                     fileLines.Add(string.Format("SET password={0}", conexionServidor.Password));
                     // Distributor and publisher are the same server and use SQL login (security
                     // mode 0) with the server credentials. The subscriber uses Windows
                     // authentication (mode 1).
                     fileLines.Add(string.Format("{0} -Publication %Publication%  -Publisher %Publisher%  -Subscriber  %Subscriber%  -Distributor %Publisher%  -PublisherDB %PublicationDB%  -SubscriberDB %SubscriptionDB% -SubscriptionType 1  -ParallelUploadDownload 1   -DistributorLogin %user% -DistributorPassword %password% -DistributorSecurityMode  0 -PublisherLogin %user% -PublisherPassword %password% -PublisherSecurityMode  0   -SubscriberSecurityMode  1 -OutputVerboseLevel 1 -Validate 0", REPLMERG_PATH));
 
+                    if (OperatingSystem.IsWindows())
+                    {
+                        FileSecurity security = new FileSecurity();
+                        security.SetAccessRuleProtection(true, false);
+                        security.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
+                        new FileInfo(fileName).Create(FileMode.CreateNew, FileSystemRights.FullControl, FileShare.None, 4096, FileOptions.None, security).Close();
+                    }
+                    else
+                    {
+                        new FileStream(fileName, new FileStreamOptions { Mode = FileMode.CreateNew, Access = FileAccess.Write, UnixCreateMode = UnixFileMode.UserRead | UnixFileMode.UserWrite }).Close();
+                    }
                     createFile(fileName, fileLines);
                 }
 

@@ -107,6 +107,8 @@ namespace CoffeeLibrary.Tests
                 foreach (string valor in new[] { "SET Publisher=central", "SET PublicationDB=iPointCentral", "SET user=replica",
                     "SET password=secreto", "SET SubscriptionDB=iPointLocal", "SET Publication=IPoint" })
                     Assert.Contains(valor, sincronizar);
+                if (!OperatingSystem.IsWindows())
+                    Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode(Path.Combine(carpeta, "Sincronizar_IPoint.bat")));
                 string invisible = File.ReadAllText(Path.Combine(carpeta, "Sync_IPoint_Invisible.bat")).TrimEnd();
                 Assert.Equal(string.Format("wscript.exe \"{0}\" \"{1}\"", Path.Combine(carpeta, "invis.vbs"),
                     Path.Combine(carpeta, "Sincronizar_IPoint.bat")), invisible);
