@@ -8,14 +8,14 @@ namespace CoffeeLibrary
         /// Shared instance used inside the library; the constructor also writes it, so it always
         /// holds the most recently constructed object.
         /// </summary>
-        private static DatosSuscripcion _intancia;
+        private static DatosSuscripcion _instancia;
         internal static DatosSuscripcion Instancia
         {
             get
             {
                 // Lazily creates an instance only if no constructor has run yet.
-                if (_intancia == null) _intancia = new DatosSuscripcion();
-                return _intancia;
+                if (_instancia == null) _instancia = new DatosSuscripcion();
+                return _instancia;
             }
         }
         public DatosSuscripcion()
@@ -28,7 +28,7 @@ namespace CoffeeLibrary
             ConexionServidor = new ConexionDB { BaseDeDatos = "iPoint", SeguridadIntegrada = false };
             // Every new DatosSuscripcion replaces the shared Instancia; earlier references keep
             // their own separate values.
-            _intancia = this;
+            _instancia = this;
         }
         public ConexionDB ConexionLocal { get; set; }
         public ConexionDB ConexionServidor { get; set; }
