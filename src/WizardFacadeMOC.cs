@@ -40,14 +40,14 @@ namespace CoffeeLibrary
             DatosSuscripcion.Instancia.UsuarioServidor = "POS" + DatosSuscripcion.Instancia.UsuarioServidor;
         }
 
-        public override bool ExistsDataBase(ConexionDB conexionServidor, string dbName)
+        public override bool ExistsDataBase(ConexionDB conexionLocal, string dbName)
         {
             // Pairs with CreateDatabase, which prefixes "ex": a database counts as existing once
             // created here. A null name throws.
             return dbName.StartsWith("ex");
         }
 
-        public override void DeleteDataBase(ConexionDB conexionServidor, string dbName)
+        public override void DeleteDataBase(ConexionDB conexionLocal, string dbName)
         {
             //Not implemented
         }
