@@ -179,7 +179,7 @@ namespace CoffeeLibrary
 
                     string serverName = GetServerName(conexionLocal);
                     fileLines = new List<string>();
-                    fileLines.Add(string.Format("{0}", "ECHO OFF"));
+                    fileLines.Add("ECHO OFF");
                     fileLines.Add(string.Format("SET Publisher={0}", conexionServidor.Servidor));
                     fileLines.Add(string.Format("SET Subscriber={0}", serverName));
                     fileLines.Add(string.Format("SET PublicationDB={0}", conexionServidor.BaseDeDatos));
@@ -240,8 +240,7 @@ namespace CoffeeLibrary
             FileInfo file = new FileInfo(filePath);
             // The stream from Create is closed before StreamWriter opens the same path; leaving it
             // open would make the writer fail on the locked file.
-            System.IO.FileStream createFile = file.Create();
-            createFile.Close();
+            file.Create().Close();
 
             using (TextWriter textFile = new StreamWriter(filePath))
             {
