@@ -66,7 +66,7 @@ namespace CoffeeLibrary
             {
                 _password = value;
                 OnPropertyChanged("Password");
-          }
+            }
         }
         private string _usuarioServidor;
         
@@ -83,7 +83,8 @@ namespace CoffeeLibrary
         public string Publicacion { get; set; }
         public bool ConexionLocalOK { get; set; }
         public bool ConexionServidorOK { get; set; }
-        public bool SincronizarPorFTP { get; set; }public string EfacturaDBName { get; set; }
+        public bool SincronizarPorFTP { get; set; }
+        public string EfacturaDBName { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -128,7 +128,7 @@ namespace CoffeeLibrary
 
         public override Tuple<bool, string> TestConection(ConexionDB conexion, bool useDataBaseName, bool checkSysAdminRole)
         {
-            return new Tuple<bool, string>(true ,null);
+            return new Tuple<bool, string>(true, null);
         }
 
         public override void CreateDatabase(ConexionDB conexionLocal, ConexionDB conexionServidor, long idSucursal, string publicationName)
